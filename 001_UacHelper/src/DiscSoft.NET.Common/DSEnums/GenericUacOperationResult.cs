@@ -1,0 +1,8 @@
+namespace DiscSoft.NET.Common.DSEnums
+{
+	public enum GenericUacOperationResult
+	{
+		Success,
+		Failed
+	}
+}
