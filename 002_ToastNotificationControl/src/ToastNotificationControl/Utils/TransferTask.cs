@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using ToastNotificationControl.ViewModels.TaskVM;
+using static ToastNotificationControl.ViewModels.TaskVM;
 
 
 namespace ToastNotificationControl.Utils

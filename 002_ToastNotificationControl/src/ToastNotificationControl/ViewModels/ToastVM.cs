@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Input;
-using JalraLia.NET.Common.ExtensionsNetVersions;
 using JalraLia.NET.Common.Localization;
 using JalraLia.NET.Common.Utils;
 using JalraLia.NET.Common.Utils.Clases;
