@@ -21,11 +21,6 @@ namespace DiscSoft.NET.Common.WCF
 		protected abstract Type ServiceInterfaceType { get; }
 		protected abstract int WaitTimeout { get; }
 
-		public static bool IsMono
-		{
-			get { return Type.GetType("Mono.Runtime") != null; }
-		}
-
 		public void Run()
 		{
 			bool createdNew;
@@ -39,7 +34,7 @@ namespace DiscSoft.NET.Common.WCF
 
 				BaseInterProcessCommunicationServiceWCF.ClosePending = false;
 				var host = new ServiceHost(ServiceType);
-				if (IsMono)
+				if (Type.GetType("Mono.Runtime") != null)
 				{
 					host.AddServiceEndpoint(ServiceInterfaceType, new NetTcpBinding(SecurityMode.None),
 						"net.tcp://localhost:" + MonoTcpPort + "/" + PIPE_NAME);
