@@ -67,9 +67,14 @@ namespace EngineStandIn
 
 			const uint start = 2048;
 			ulong sectors = diskSize / SectorSize;
-			WriteAt(PathOf(physicalDeviceName), PartitionEntry, new byte[] { 0 });
-			WriteAt(PathOf(physicalDeviceName), PartitionEntry + 8, BitConverter.GetBytes(start));
-			WriteAt(PathOf(physicalDeviceName), PartitionEntry + 12, BitConverter.GetBytes((uint)(sectors > start ? sectors - start : 0)));
+			using (var device = new FileStream(PathOf(physicalDeviceName), FileMode.OpenOrCreate, FileAccess.Write))
+			{
+				device.Position = PartitionEntry;
+				device.WriteByte(0);
+				device.Position = PartitionEntry + 8;
+				device.Write(BitConverter.GetBytes(start), 0, 4);
+				device.Write(BitConverter.GetBytes((uint)(sectors > start ? sectors - start : 0)), 0, 4);
+			}
 			return 0;
 		}
 
