@@ -13,12 +13,15 @@ typedef int (*FormatCallback)(int command, int subAction, void *action);
 
 enum { PROGRESS = 0x00, INCOMPATIBLE_FILE_SYSTEM = 0x03, DONE = 0x0B, BAD_LABEL = 0x0C };
 
-/* Touches nothing: answers through the callback as a format of the drive would. */
+/* Touches nothing: answers through the callback as a format of the drive would. DONE carries a
+ * BOOLEAN, false when clusters of unitSize bytes can't be laid out (not 0, or not a power of two
+ * of at least 512). */
 void FormatEx(const char *driveRoot, int formatType, const char *fileSystem, const char *label,
 	int force, int unitSize, FormatCallback callback)
 {
 	int fat = strcasecmp(fileSystem, "FAT") == 0 || strcasecmp(fileSystem, "FAT32") == 0;
-	int percent = 100, success = 1;
+	int percent = 100;
+	unsigned char success = unitSize == 0 || (unitSize >= 512 && (unitSize & (unitSize - 1)) == 0);
 
 	if (!fat && strcasecmp(fileSystem, "exFAT") != 0 && strcasecmp(fileSystem, "NTFS") != 0)
 		callback(INCOMPATIBLE_FILE_SYSTEM, 0, NULL);
@@ -26,7 +29,7 @@ void FormatEx(const char *driveRoot, int formatType, const char *fileSystem, con
 		callback(BAD_LABEL, 0, NULL);
 	else {
 		callback(PROGRESS, 0, &percent);
-		callback(DONE, 1, &success);
+		callback(DONE, success, &success);
 	}
 }
 

@@ -38,6 +38,7 @@ namespace UacHelper.Tests
 			{
 				Assert.Equal(WriteFlashResult.Succes, helper.Client.FormatDrive("/", "NTFS", "DATA", 1, 0));
 				Assert.Equal(WriteFlashResult.Failed, helper.Client.FormatDrive("/", "ext4", "DATA", 1, 0));
+				Assert.Equal(WriteFlashResult.Failed, helper.Client.FormatDrive("/", "NTFS", "DATA", 1, 1000));
 			}
 		}
 

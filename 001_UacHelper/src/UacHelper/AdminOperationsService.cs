@@ -28,6 +28,7 @@ namespace UacHelper
 	public class AdminOperationsService : BaseInterProcessCommunicationServiceWCF, IAdminRequiredOperations
 	{
 		private static IDaemonProEngine daemonEngine;
+		private static readonly object daemonEngineLock = new object();
 		private enum CallbackCommand : int
 		{
 			PROGRESS = 0x00,		// arg1 = (0 == action started; 1 == action finished), arg3 = pointer to int 
@@ -73,7 +74,7 @@ namespace UacHelper
 		private static AdminOperationsService.UsbWritingProgress _usbWritingProgress;
 		private const int MAX_PATH = 260;
 		private static UsbPhysicalDevice _usbDevice;
-		private static AutoResetEvent autoEvent = new AutoResetEvent(false);
+		private AutoResetEvent autoEvent = new AutoResetEvent(false);
 
 		#region WCF functions/props
 
@@ -84,14 +85,17 @@ namespace UacHelper
 		{
 			get
 			{
-				if (daemonEngine == null)
+				lock (daemonEngineLock)
 				{
-					GetDTEngine(ref daemonEngine);
-					EngineLib.TCheckingResultInfo pCheckingResultInfo;
-					daemonEngine.CheckActivation(EngineLib.TCheckType.Offline, out pCheckingResultInfo);
-					int adminRequired;
-					int rebootRequired;
-					daemonEngine.Initialization(IntPtr.Zero, out adminRequired, out rebootRequired);
+					if (daemonEngine == null)
+					{
+						GetDTEngine(ref daemonEngine);
+						EngineLib.TCheckingResultInfo pCheckingResultInfo;
+						daemonEngine.CheckActivation(EngineLib.TCheckType.Offline, out pCheckingResultInfo);
+						int adminRequired;
+						int rebootRequired;
+						daemonEngine.Initialization(IntPtr.Zero, out adminRequired, out rebootRequired);
+					}
 				}
 
 				return daemonEngine;
@@ -173,7 +177,7 @@ namespace UacHelper
 		/// </summary>
 		private void RegisterService()
 		{
-			var prs = new Process
+			using var prs = new Process
 			{
 				StartInfo = new ProcessStartInfo
 				{
@@ -197,7 +201,7 @@ namespace UacHelper
 				{
 					switchArg = "/s /u";
 				}
-				var prs = new Process
+				using var prs = new Process
 				{
 					StartInfo = new ProcessStartInfo
 					{
@@ -208,7 +212,7 @@ namespace UacHelper
 
 				prs.Start();
 				prs.WaitForExit();
-				return true;
+				return prs.ExitCode == 0;
 			}
 		}
 		#endregion
@@ -480,6 +484,10 @@ namespace UacHelper
 			switch (callBackCommand)
 			{
 				case CallbackCommand.DONE:
+					if (Marshal.ReadByte(action) == 0 && _writeFlashResult == WriteFlashResult.Succes)
+					{
+						_writeFlashResult = WriteFlashResult.Failed;
+					}
 					if (autoEvent != null)
 					{
 						autoEvent.Set();

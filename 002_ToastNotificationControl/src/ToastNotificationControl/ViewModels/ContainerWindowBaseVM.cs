@@ -364,6 +364,7 @@ namespace ToastNotificationControl.ViewModels
         public void RemoveAllFinishedTasks()
         {
             Toasts.Clear();
+            OnPropertyChanged(nameof(Height));
             OnPropertyChanged(nameof(Toasts));
             OnTasksChanged?.Invoke(Toasts.Count);
         }
