@@ -226,13 +226,13 @@ namespace UacHelper
 			fileAssociationManager = DaemonEngine.GetFileAssociationManager();
 			if (fileAssociationManager != null)
 			{
-				foreach (var fordigEkstensten in listImageExtensions)
+				foreach (var imageExtension in listImageExtensions)
 				{
-					var prevIsAssociated = fileAssociationManager.IsFileAssociated(fordigEkstensten.FileType);
-					var res = fordigEkstensten.Checked == true ? 1 : 0;
+					var prevIsAssociated = fileAssociationManager.IsFileAssociated(imageExtension.FileType);
+					var res = imageExtension.Checked == true ? 1 : 0;
 					if (prevIsAssociated != res)
 					{
-						results.Add(Convert.ToBoolean(fileAssociationManager.EnableFileAssociation(fordigEkstensten.FileType, res)));
+						results.Add(Convert.ToBoolean(fileAssociationManager.EnableFileAssociation(imageExtension.FileType, res)));
 					}
 				}
 				SHChangeNotify((int)0x08000000, (int)0, (IntPtr)0, (IntPtr)0);
@@ -263,13 +263,13 @@ namespace UacHelper
 		public int CreateMBR(string physicalDeviceName, string driveLetter, int mbrType, ulong diskSize)
 		{
 			int result = 0;
-			EngineLib.IMediaManager tsm = null;
+			EngineLib.IMediaManager mediaManager = null;
 			++RunningTasksCounter;
 
 			EnsureRunInUIThread(o =>
 			{
-				tsm = DaemonEngine.GetMediaManager();
-				result = tsm.CreateMBR(physicalDeviceName, mbrType, diskSize);
+				mediaManager = DaemonEngine.GetMediaManager();
+				result = mediaManager.CreateMBR(physicalDeviceName, mbrType, diskSize);
 			});
 
 			if (result != 0)
@@ -281,10 +281,10 @@ namespace UacHelper
 					Tracer.TraceWrite("USB is in use trying to drop handles");
 					EnsureRunInUIThread(o =>
 					{
-						if (tsm != null)
+						if (mediaManager != null)
 						{
-							tsm.DismountFS(Convert.ToSByte(driveLetter[0]));
-							result = tsm.CreateMBR(physicalDeviceName, mbrType, diskSize);
+							mediaManager.DismountFS(Convert.ToSByte(driveLetter[0]));
+							result = mediaManager.CreateMBR(physicalDeviceName, mbrType, diskSize);
 						}
 					});
 					if (result != 0)
@@ -298,9 +298,9 @@ namespace UacHelper
 			{
 				EnsureRunInUIThread(o =>
 				{
-					if (tsm != null)
+					if (mediaManager != null)
 					{
-						result = tsm.RePlugVolume(driveLetter);
+						result = mediaManager.RePlugVolume(driveLetter);
 					}
 					if (result != 0)
 					{
@@ -316,10 +316,10 @@ namespace UacHelper
 						Tracer.TraceWrite("USB is in use trying to drop handles");
 						EnsureRunInUIThread(o =>
 						{
-							if (tsm != null)
+							if (mediaManager != null)
 							{
-								tsm.DismountFS(Convert.ToSByte(driveLetter[0]));
-								result = tsm.RePlugVolume(driveLetter);
+								mediaManager.DismountFS(Convert.ToSByte(driveLetter[0]));
+								result = mediaManager.RePlugVolume(driveLetter);
 							}
 						});
 						if (result != 0)
@@ -344,12 +344,12 @@ namespace UacHelper
 			bool isWindows, string partitionScheme, string bootType, string fileSystem, ulong diskSize)
 		{
 			int result = 0;
-			EngineLib.IMediaManager tsm = null;
+			EngineLib.IMediaManager mediaManager = null;
 			++RunningTasksCounter;
 			EnsureRunInUIThread(o =>
 			{
-				tsm = DaemonEngine.GetMediaManager();
-				result = tsm.CreatePartition(physicalDeviceName, driveLetter, label, Convert.ToInt32(isWindows), partitionScheme, bootType, fileSystem, diskSize);
+				mediaManager = DaemonEngine.GetMediaManager();
+				result = mediaManager.CreatePartition(physicalDeviceName, driveLetter, label, Convert.ToInt32(isWindows), partitionScheme, bootType, fileSystem, diskSize);
 			});
 
 			if (result != 0)
@@ -361,11 +361,11 @@ namespace UacHelper
 					Tracer.TraceWrite("USB is in use trying to drop handles");
 					EnsureRunInUIThread(o =>
 					{
-						if (tsm != null)
+						if (mediaManager != null)
 						{
 							//dismout
-							tsm.DismountFS(Convert.ToSByte(driveLetter[0]));
-							result = tsm.CreatePartition(physicalDeviceName, driveLetter, label, Convert.ToInt32(isWindows), partitionScheme, bootType, fileSystem, diskSize);
+							mediaManager.DismountFS(Convert.ToSByte(driveLetter[0]));
+							result = mediaManager.CreatePartition(physicalDeviceName, driveLetter, label, Convert.ToInt32(isWindows), partitionScheme, bootType, fileSystem, diskSize);
 						}
 					});
 					if (result != 0)
@@ -379,10 +379,10 @@ namespace UacHelper
 			{
 				EnsureRunInUIThread(o =>
 				{
-					if (tsm != null)
+					if (mediaManager != null)
 					{
 						//MOUNT
-						result = tsm.RePlugVolume(driveLetter);
+						result = mediaManager.RePlugVolume(driveLetter);
 					}
 					if (result != 0)
 					{
@@ -398,11 +398,11 @@ namespace UacHelper
 						Tracer.TraceWrite("USB is in use trying to drop handles");
 						EnsureRunInUIThread(o =>
 						{
-							if (tsm != null)
+							if (mediaManager != null)
 							{
 								//dismount
-								tsm.DismountFS(Convert.ToSByte(driveLetter[0]));
-								result = tsm.RePlugVolume(driveLetter);
+								mediaManager.DismountFS(Convert.ToSByte(driveLetter[0]));
+								result = mediaManager.RePlugVolume(driveLetter);
 							}
 						});
 						if (result != 0)
@@ -430,8 +430,8 @@ namespace UacHelper
 			++RunningTasksCounter;
 			EnsureRunInUIThread(o =>
 			{
-				var tsm = DaemonEngine.GetMediaManager();
-				result = tsm.SetMarkerOfBootablePartition(driveLetter);
+				var mediaManager = DaemonEngine.GetMediaManager();
+				result = mediaManager.SetMarkerOfBootablePartition(driveLetter);
 			});
 			--RunningTasksCounter;
 			return result;
