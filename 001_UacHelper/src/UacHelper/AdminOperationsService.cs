@@ -66,12 +66,12 @@ namespace UacHelper
 			READ_ONLY_MODE = 0x20,
 		};
 
-		private delegate int FormatCallBackDelegate(CallbackCommand callBackCommand, int subActionCommand, System.IntPtr action);
+		private delegate int FormatCallBackDelegate(CallbackCommand callBackCommand, int subActionCommand, IntPtr action);
 		private WriteFlashResult _writeFlashResult;
 		private const int FMIFS_HARDDISK = 0xC;
 		private const int FMIFS_REMOVEABLEDISK = 0xB;
-		private UacHelper.SharedClasses.IWriteUsbProgressCallback _callback;
-		private static AdminOperationsService.UsbWritingProgress _usbWritingProgress;
+		private IWriteUsbProgressCallback _callback;
+		private static UsbWritingProgress _usbWritingProgress;
 		private const int MAX_PATH = 260;
 		private static UsbPhysicalDevice _usbDevice;
 		private AutoResetEvent autoEvent = new AutoResetEvent(false);
@@ -81,7 +81,7 @@ namespace UacHelper
 		/// <summary>
 		/// Engine instance, created and initialized on first use
 		/// </summary>
-		public static EngineLib.IDaemonProEngine DaemonEngine
+		public static IDaemonProEngine DaemonEngine
 		{
 			get
 			{
@@ -92,9 +92,7 @@ namespace UacHelper
 						GetDTEngine(ref daemonEngine);
 						EngineLib.TCheckingResultInfo pCheckingResultInfo;
 						daemonEngine.CheckActivation(EngineLib.TCheckType.Offline, out pCheckingResultInfo);
-						int adminRequired;
-						int rebootRequired;
-						daemonEngine.Initialization(IntPtr.Zero, out adminRequired, out rebootRequired);
+						daemonEngine.Initialization(IntPtr.Zero, out _, out _);
 					}
 				}
 
@@ -154,9 +152,8 @@ namespace UacHelper
 		public void CleanBUSDrivers(out bool reboot)
 		{
 			++RunningTasksCounter;
-			int rebootDaemon;
-			DaemonEngine.CleanBUSDrivers(out rebootDaemon);
-			reboot = rebootDaemon == 0 ? false : true;
+			DaemonEngine.CleanBUSDrivers(out int rebootDaemon);
+			reboot = rebootDaemon != 0;
 			--RunningTasksCounter;
 		}
 
@@ -166,9 +163,8 @@ namespace UacHelper
 		public void CleanAll(out bool reboot)
 		{
 			++RunningTasksCounter;
-			int rebootDaemon;
-			DaemonEngine.CleanALL(out rebootDaemon);
-			reboot = rebootDaemon == 0 ? false : true;
+			DaemonEngine.CleanALL(out int rebootDaemon);
+			reboot = rebootDaemon != 0;
 			--RunningTasksCounter;
 		}
 
@@ -194,26 +190,24 @@ namespace UacHelper
 		/// </summary>
 		public bool RegisterShellExtensions(bool bRegister)
 		{
+			string switchArg = "/s";
+
+			if (!bRegister)
 			{
-				string switchArg = "/s";
-
-				if (!bRegister)
-				{
-					switchArg = "/s /u";
-				}
-				using var prs = new Process
-				{
-					StartInfo = new ProcessStartInfo
-					{
-						Arguments = switchArg + " \"" + Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\DTShl64.dll" + "\"",
-						FileName = "regsvr32.exe"
-					}
-				};
-
-				prs.Start();
-				prs.WaitForExit();
-				return prs.ExitCode == 0;
+				switchArg = "/s /u";
 			}
+			using var prs = new Process
+			{
+				StartInfo = new ProcessStartInfo
+				{
+					Arguments = switchArg + " \"" + Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\DTShl64.dll" + "\"",
+					FileName = "regsvr32.exe"
+				}
+			};
+
+			prs.Start();
+			prs.WaitForExit();
+			return prs.ExitCode == 0;
 		}
 		#endregion
 		#region Settings
@@ -221,21 +215,20 @@ namespace UacHelper
 		public bool SetFileAssociations(List<ImageExtensionBase> listImageExtensions)
 		{
 			++RunningTasksCounter;
-			IFileAssociationManager fileAssociationManager = null;
 			var results = new List<bool>();
-			fileAssociationManager = DaemonEngine.GetFileAssociationManager();
+			var fileAssociationManager = DaemonEngine.GetFileAssociationManager();
 			if (fileAssociationManager != null)
 			{
 				foreach (var imageExtension in listImageExtensions)
 				{
 					var prevIsAssociated = fileAssociationManager.IsFileAssociated(imageExtension.FileType);
-					var res = imageExtension.Checked == true ? 1 : 0;
+					var res = imageExtension.Checked ? 1 : 0;
 					if (prevIsAssociated != res)
 					{
 						results.Add(Convert.ToBoolean(fileAssociationManager.EnableFileAssociation(imageExtension.FileType, res)));
 					}
 				}
-				SHChangeNotify((int)0x08000000, (int)0, (IntPtr)0, (IntPtr)0);
+				SHChangeNotify(0x08000000, 0, IntPtr.Zero, IntPtr.Zero);
 			}
 
 			--RunningTasksCounter;
@@ -263,7 +256,7 @@ namespace UacHelper
 		public int CreateMBR(string physicalDeviceName, string driveLetter, int mbrType, ulong diskSize)
 		{
 			int result = 0;
-			EngineLib.IMediaManager mediaManager = null;
+			IMediaManager mediaManager = null;
 			++RunningTasksCounter;
 
 			EnsureRunInUIThread(o =>
@@ -344,7 +337,7 @@ namespace UacHelper
 			bool isWindows, string partitionScheme, string bootType, string fileSystem, ulong diskSize)
 		{
 			int result = 0;
-			EngineLib.IMediaManager mediaManager = null;
+			IMediaManager mediaManager = null;
 			++RunningTasksCounter;
 			EnsureRunInUIThread(o =>
 			{
@@ -728,7 +721,7 @@ namespace UacHelper
 			{
 				_usbWritingProgress = new UsbWritingProgress(Callback);
 				_usbDevice = new UsbPhysicalDevice(discLetter);
-				DaemonEngine.GetMediaManager().USBGrabImage(_usbDevice, _usbWritingProgress, fileName, 1, async == true ? 1 : 0);
+				DaemonEngine.GetMediaManager().USBGrabImage(_usbDevice, _usbWritingProgress, fileName, 1, async ? 1 : 0);
 			});
 		}
 
@@ -739,7 +732,7 @@ namespace UacHelper
 			{
 				_usbWritingProgress = new UsbWritingProgress(Callback);
 				_usbDevice = new UsbPhysicalDevice(discLetter);
-				DaemonEngine.GetMediaManager().USBWriteImage(_usbDevice, _usbWritingProgress, fileName, password, async == true ? 1 : 0);
+				DaemonEngine.GetMediaManager().USBWriteImage(_usbDevice, _usbWritingProgress, fileName, password, async ? 1 : 0);
 			});
 		}
 
@@ -799,7 +792,7 @@ namespace UacHelper
 				throw new NotSupportedException();
 			}
 
-			public EngineLib.TypeDeviceState GetState()
+			public TypeDeviceState GetState()
 			{
 				throw new NotSupportedException();
 			}
@@ -854,7 +847,7 @@ namespace UacHelper
 				throw new NotSupportedException();
 			}
 
-			public EngineLib.TDeviceTypes GetType()
+			public TDeviceTypes GetType()
 			{
 				throw new NotSupportedException();
 			}
@@ -896,6 +889,6 @@ namespace UacHelper
 		}
 
 		[DllImport("engine.dll")]
-		static extern IntPtr GetDTEngine(ref EngineLib.IDaemonProEngine pDaemonEngine);
+		static extern IntPtr GetDTEngine(ref IDaemonProEngine pDaemonEngine);
 	}
 }
