@@ -102,9 +102,7 @@ namespace ToastNotificationControl.ViewModels
                 return;
             }
 
-            var page = new AuthPage();
-            
-            authVm.Content = page;
+            authVm.Content = new AuthPage();
         }
 
         /// <summary>
@@ -164,7 +162,7 @@ namespace ToastNotificationControl.ViewModels
 
             if (taskVm == null)
             {
-                if (SilentTasks.TryGetValue(id.taskId, out int silentTaskId))
+                if (SilentTasks.TryGetValue(id.taskId, out _))
                 {
                     return;
                 }
@@ -215,7 +213,7 @@ namespace ToastNotificationControl.ViewModels
             if (taskVm == null)
             {
                 // Clears the silence mark so the id does not suppress a later task reusing it.
-                SilentTasks.TryRemove(id.taskId, out int val);
+                SilentTasks.TryRemove(id.taskId, out _);
 
                 // no UI for this task, create new
                 taskVm = new TaskVM(this, id.devId, id.taskId, devName);
@@ -265,7 +263,7 @@ namespace ToastNotificationControl.ViewModels
 
             if (browseVm == null)
             {
-                if (SilentBrowsing.TryGetValue(devId, out string browseId))
+                if (SilentBrowsing.TryGetValue(devId, out _))
                 {
                     return;
                 }
@@ -276,8 +274,7 @@ namespace ToastNotificationControl.ViewModels
                 OnPropertyChanged(nameof(Height));
                 ThreadHelper.ExecuteInMainDispatcher(() => { OnTasksChanged?.Invoke(Toasts.Count); }, true);
 
-                var page = new BeingBrowsedPage();
-                browseVm.Content = page;
+                browseVm.Content = new BeingBrowsedPage();
             }
         }
 
@@ -293,8 +290,7 @@ namespace ToastNotificationControl.ViewModels
                 OnPropertyChanged(nameof(Height));
                 ThreadHelper.ExecuteInMainDispatcher(() => { OnTasksChanged?.Invoke(Toasts.Count); }, true);
 
-                var page = new MessagePage();
-                msgVm.Content = page;
+                msgVm.Content = new MessagePage();
             }
         }
 
@@ -324,8 +320,7 @@ namespace ToastNotificationControl.ViewModels
         {
             ThreadHelper.ExecuteInMainDispatcher(() =>
             {
-                var page = new LogPage();
-                task.Content = page;
+                task.Content = new LogPage();
             }, true);
         }
 

@@ -122,7 +122,7 @@ namespace ToastNotificationControl.ViewModels
         /// <summary>
         /// Retry is offered only for sending tasks on the finish page that are marked repeatable.
         /// </summary>
-        public bool IsRetryVisible => (Content is FinishPage && IsSend && _repeatTask == true);
+        public bool IsRetryVisible => (Content is FinishPage && IsSend && _repeatTask);
 
         public bool IsLogsOpened
         {
@@ -263,7 +263,7 @@ namespace ToastNotificationControl.ViewModels
         /// </summary>
         protected virtual void CancelTask()
         {
-            ElriNex.TTaskIdent id;
+            TTaskIdent id;
             id.bsDevId = DeviceId;
             id.taskId = TaskId;
             Parent.ToastActionHandler.CancelTask(id);
